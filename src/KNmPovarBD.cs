@@ -62,8 +62,10 @@ namespace KNmPovarBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // This replaces the channel without closing the previous one. Every later call,
+            // The previous channel, often faulted, is aborted and replaced. Every later call,
             // including retries, goes through this new channel.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKNmPovarWCF>(valueA, valueB).Channel;
         }
 
@@ -108,11 +110,10 @@ namespace KNmPovarBD
                 var resul = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (resul == null) ? DBNull.Value : resul;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exc)
             {
-                InicializaServer();
-                var resul = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (resul == null) ? DBNull.Value : resul;
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(exc.GetType().FullName + Message);
             }
             catch (Exception exc)
             {
@@ -556,18 +557,10 @@ namespace KNmPovarBD
 
                 return resul;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exc)
             {
-                InicializaServer();
-
-                object[] p_arrPDataIn = (object[])pDataIN;
-                object[] p_arrPDataOut;
-
-                int resul = com.EjecutarSQL(p_arrPDataIn, out p_arrPDataOut, out pStError);
-
-                pDataOUT = p_arrPDataOut;
-
-                return resul;
+                // The server may still have run the statement, so it is not run again.
+                throw new COMException(exc.GetType().FullName + "  " + Message);
             }
             catch (Exception exc)
             {

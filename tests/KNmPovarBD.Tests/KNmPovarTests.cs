@@ -88,6 +88,12 @@ namespace KNmPovarBD.Tests
             Assert.Equal(DBNull.Value, povar.AS_ApplyUpdates("dspClientes", new byte[] { 1, 2, 3 }, -1, out errorCount, ref ownerData));
             Assert.Equal(0, errorCount);
             Assert.Equal("dspClientes:3", ownerData);
+
+            // Mono reports the first call after the server went away as a timeout, which is not
+            // retried: the server may already have applied the delta.
+            RestartServer();
+            var exc = Assert.Throws<COMException>(() => povar.AS_ApplyUpdates("dspClientes", new byte[] { 1 }, -1, out errorCount, ref ownerData));
+            Assert.Contains("El tiempo de inactividad ha sido superado", exc.Message);
         }
 
         [Fact]
@@ -159,6 +165,11 @@ namespace KNmPovarBD.Tests
             Assert.Equal(1, povar.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "ana", "select 1" }, (object[])dataOut);
             Assert.Equal("", error);
+
+            // As with AS_ApplyUpdates, a statement that timed out is not run again.
+            RestartServer();
+            var exc = Assert.Throws<COMException>(() => povar.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", exc.Message);
         }
 
         [Fact]
@@ -177,12 +188,12 @@ namespace KNmPovarBD.Tests
             object dataOut;
             string error;
             RestartServer();
-            Assert.Equal(1, povar.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-            Assert.Equal(new object[] { "ana", "select 1" }, (object[])dataOut);
+            Assert.Equal(1, povar.Progreso(new object[] { "NM001" }, out dataOut, out error));
+            Assert.Equal(new object[] { "ana", "NM001" }, (object[])dataOut);
 
             povar.ProgramLogin(new object[] { "ana", "" }, out dataOut, out error);
             RestartServer();
-            var exc = Assert.Throws<COMException>(() => povar.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+            var exc = Assert.Throws<COMException>(() => povar.Progreso(new object[] { "NM001" }, out dataOut, out error));
             Assert.Equal("Usuario y clave son obligatorios", exc.Message);
         }
 
