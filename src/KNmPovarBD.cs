@@ -26,8 +26,8 @@ namespace KNmPovarBD
         /// These hold the last Set_Appserver arguments so a reconnect can rebuild the channel to
         /// the same endpoint.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// This fixed user-facing text replaces the exception message on timeouts, and on lost
@@ -48,7 +48,7 @@ namespace KNmPovarBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA,g_valueB);
+            Set_Appserver(g_servidor,g_puerto);
 
             int resultado = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
@@ -57,16 +57,16 @@ namespace KNmPovarBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
             // The previous channel, often faulted, is aborted and replaced. Every later call,
             // including retries, goes through this new channel.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IKNmPovarWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPovarWCF>(servidor, puerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -664,7 +664,7 @@ namespace KNmPovarBD
     [ComVisible(true)]
     public interface IKNmPovar
     {    
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
